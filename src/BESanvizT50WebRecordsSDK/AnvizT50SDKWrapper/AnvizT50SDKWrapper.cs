@@ -1591,6 +1591,10 @@ namespace AnvizT50SDKWrapper
         /// <param name="needStartTimer">flag to start the timer ore not</param>
         public void SendCommands(string command, bool needStartTimer)
         {
+            //start the timer before sending: the answer may stop it before the send returns
+            if (needStartTimer)
+                _commandTimeOut.Start();
+
             if (_connectThroughEthernet)
             {
                 if (_commandInExecution != "gettemplet" && _commandInExecution != "sendtemplet")
@@ -1600,7 +1604,6 @@ namespace AnvizT50SDKWrapper
                     _deviceServer.SendReceive(command);
                     if (needStartTimer)
                     {
-                        _commandTimeOut.Start();
                         _waitEvent.WaitOne();
                     }
                 }
@@ -1609,7 +1612,6 @@ namespace AnvizT50SDKWrapper
                     _deviceServer.Send(command);
                     if (needStartTimer)     // always
                     {
-                        _commandTimeOut.Start();
                         _waitEvent.WaitOne();
                     }
                 }
@@ -1621,7 +1623,6 @@ namespace AnvizT50SDKWrapper
                 _comManager.WriteData(command);
                 if (needStartTimer)
                 {
-                    _commandTimeOut.Start();
                     _waitEvent.WaitOne();
                 }
             }
@@ -1946,7 +1947,8 @@ namespace AnvizT50SDKWrapper
                                                   commandList[9] + ";" +        // " andress mac [1]
                                                   commandList[10] + ";" +        // " andress mac [2]
                                                   commandList[11] + ";" +         // " andress mac [3]
-                                                  commandList[12];                // " andress mac [4]
+                                                  commandList[12] + ";" +         // " andress mac [4]
+                                                  commandList[13];                // " andress mac [5]
                     StopExecutionWithSuccess();
                     break;
 
