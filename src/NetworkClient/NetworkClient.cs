@@ -29,8 +29,7 @@ namespace NetworkClient
 
         #endregion
 
-        // the wrapper reads a template in parts of this size (its _templateLength)
-        private const int _bufferLength = 256;
+        private const int _bufferLength = 1024;
 
         private string _ip;
         private int _port;
@@ -46,17 +45,20 @@ namespace NetworkClient
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         }
 
-        public void ConnectSocket()
+        /// <returns>false when the device cannot be reached</returns>
+        public bool ConnectSocket()
         {
             try
             {
                 _socket.Connect(_ip, _port);
                 if (OnConnect != null)
                     OnConnect(this);
+                return true;
             }
             catch (Exception ex)
             {
                 RaiseError(ex);
+                return false;
             }
         }
 

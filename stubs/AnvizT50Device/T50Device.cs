@@ -192,13 +192,12 @@ namespace AnvizT50Device
                     cursors[1] = 0;
                     return "(cmd,kqdataend,ok)";
                 case "kqnewdata":
-                    StringBuilder reply = new StringBuilder();
-                    foreach (Record record in _records.Where(r => !r.Sent))
-                    {
-                        reply.Append(RecordFrame(record)).Append("\r\n");
-                        record.Sent = true;
-                    }
-                    return reply + "(cmd,kqdataend,ok)";
+                    // one record not yet sent by kqnewdata per request, as kqdata, and marks it sent
+                    Record next = _records.FirstOrDefault(r => !r.Sent);
+                    if (next == null)
+                        return "(cmd,kqdataend,ok)";
+                    next.Sent = true;
+                    return RecordFrame(next);
                 case "ygadd":
                     _users.RemoveAll(u => u[0] == args[0]);
                     _users.Add(args.Take(5).ToArray());

@@ -5,11 +5,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using AnvizT50Device;
 using AnvizT50SDKWrapper;
 using Xunit;
 
-// the wrapper always uses port 5010 and a static wait event
+// the wrapper always uses port 5010
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AnvizT50SDKWrapper.Tests
@@ -50,6 +51,10 @@ namespace AnvizT50SDKWrapper.Tests
             Assert.True(_wrapper.DisconnectNetwork());
             Connect();
             Assert.Equal("1", _wrapper.GetSystemInfo()[0]);
+
+            Assert.True(_wrapper.DisconnectNetwork());
+            _device.Dispose();
+            Assert.False(_wrapper.ConnectNetwork("127.0.0.1"));
         }
 
         [Fact]
@@ -101,11 +106,13 @@ namespace AnvizT50SDKWrapper.Tests
             Assert.False(_wrapper.AddModifyUserInfo("1000000", "Big", "0", AnvizT50Wrapper.AccessTypes.AllowAccess, AnvizT50Wrapper.WiegandTypes.FixedWiegand));
             Assert.False(_wrapper.AddModifyUserInfo("7", "Letters", "12a", AnvizT50Wrapper.AccessTypes.AllowAccess, AnvizT50Wrapper.WiegandTypes.FixedWiegand));
 
-            string[][] users = _wrapper.GetAllUserInfo().Rows.Cast<DataRow>()
+            DataTable table = _wrapper.GetAllUserInfo();
+            string[][] users = table.Rows.Cast<DataRow>()
                 .Select(r => new[] { (string)r["StaffID"], (string)r["name"], (string)r["password"], (string)r["accessPerm"], (string)r["wiegand"] }).ToArray();
             Assert.Equal(new[] { new[] { "6", "Rui", "0", "0", "1" }, new[] { "5", "Ana Maria", "4321", "0", "0" } }, users);
 
             Assert.True(_wrapper.DeleteUser("5"));
+            Assert.Equal(2, table.Rows.Count);   // the caller's table outlives the next command
             Assert.Equal("6", Assert.Single(_wrapper.GetAllUserInfo().Rows.Cast<DataRow>())["StaffID"]);
             Assert.True(_wrapper.DeleteAllUsers());
             Assert.Empty(_wrapper.GetAllUserInfo().Rows);
@@ -130,6 +137,11 @@ namespace AnvizT50SDKWrapper.Tests
             Assert.True(_wrapper.EraseAllRecords());
             Assert.Empty(_wrapper.GetNewRecords().Rows);
             Assert.Equal(3, _wrapper.GetAllRecords().Rows.Count);
+
+            // a download that takes longer than the ten-second command time-out
+            for (int i = 0; i < 70; i++)
+                _device.Punch("8", "0");
+            Assert.Equal(73, _wrapper.GetAllRecords().Rows.Count);
         }
 
         [Fact]
@@ -234,20 +246,40 @@ namespace AnvizT50SDKWrapper.Tests
         [Fact]
         public void UnansweredCommand_TimesOutWithError()
         {
+            Connect();
+            Assert.True(_wrapper.ConfigureParameterOnDevice(AnvizT50Wrapper.VerificationMode.oneToMany, AnvizT50Wrapper.WiegandTypes.FixedWiegand,
+                AnvizT50Wrapper.RealTimeOperation.RealTime, AnvizT50Wrapper.Language.English));
             AnvizT50Wrapper other = new AnvizT50Wrapper("2");
+            AnvizT50Wrapper silent = new AnvizT50Wrapper("2");   // no OnError listener
             string error = null;
+            int punches = 0;
             other.OnError += (sender, message, exception) => error = message;
+            silent.OnNewMoviment += (sender, id, user, status, time) => Interlocked.Increment(ref punches);
             Assert.True(other.ConnectNetwork("127.0.0.1"));
+            Assert.True(silent.ConnectNetwork("127.0.0.1"));
             try
             {
-                Assert.Null(other.GetSystemInfo());
+                Task<string[]> info = Task.Run(() => other.GetSystemInfo());
+                Task<DataTable> records = Task.Run(() => silent.GetAllRecords());
+                Thread.Sleep(500);
+                // the answer to another wrapper's command ends neither of theirs
+                Assert.Equal("1", _wrapper.GetSystemInfo()[0]);
+                Assert.Null(info.Result);
                 string timeOut = DLL_Errors.GetStringFromLastError(DLL_Errors.LastError.Error_ExecutionTimeExceeded);
                 Assert.Equal(timeOut, error);
                 Assert.Equal(timeOut, other.LastErrorString);
+
+                // after a time-out with no OnError listener, real-time punches still arrive
+                Assert.Empty(records.Result.Rows);
+                _device.Punch("9", "1");
+                for (int i = 0; i < 50 && punches == 0; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(1, punches);
             }
             finally
             {
                 other.DisconnectNetwork();
+                silent.DisconnectNetwork();
             }
         }
     }

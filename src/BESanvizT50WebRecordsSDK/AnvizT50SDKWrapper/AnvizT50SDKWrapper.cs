@@ -83,7 +83,7 @@ namespace AnvizT50SDKWrapper
         private bool                _connectThroughRS232;
         
         //event to stop the thread waitone - to stop/start the thread
-        public static System.Threading.ManualResetEvent _waitEvent;
+        public System.Threading.ManualResetEvent _waitEvent;
 
         private PC_COMPort.COMPortManager               _comManager;
         
@@ -192,7 +192,8 @@ namespace AnvizT50SDKWrapper
                 _messageBuffer = string.Empty;
 
                 _deviceServer = new NetworkClient.NetworkClient(IP, 5010);
-                _deviceServer.ConnectSocket();
+                if (!_deviceServer.ConnectSocket())
+                    return false;
                 _deviceServer.OnDataReceivedSTR += new NetworkClient.NetworkClient.OnDataReceivedDelegate_STR(deviceServer_OnDataReceivedSTR);
                 _deviceServer.OnError += new NetworkClient.NetworkClient.OnErrorDelegate(deviceServer_OnError);
                 _deviceServer.OnConnect += new NetworkClient.NetworkClient.OnConnectDelegate(deviceServer_OnConnect);
@@ -302,7 +303,7 @@ namespace AnvizT50SDKWrapper
                 if (IsCommandTimeOut())
                     return null;
                 else
-                    return _informationFromCommand;
+                    return _informationFromCommand.Copy();
             }
         }
         /// <summary>
@@ -538,6 +539,7 @@ namespace AnvizT50SDKWrapper
                 string command = string.Empty;
                _informationFromCommand = AccessUtils.AccessUtils.GenerateGeneralLogTable();
                command = "(ID,kqnewdata)".Replace("ID", _deviceID.ToString());
+               _commandSent = command;
                 
                SendCommands(command, true);
                
@@ -571,6 +573,7 @@ namespace AnvizT50SDKWrapper
                 _informationFromCommand = AccessUtils.AccessUtils.GenerateGeneralLogTable();
                 _dtAllMovs = AccessUtils.AccessUtils.GenerateGeneralLogTable();
                 command = "(ID,kqnewdata)".Replace("ID", _deviceID.ToString());
+                _commandSent = command;
                 
                 SendCommands(command, true);
                
@@ -1690,12 +1693,12 @@ namespace AnvizT50SDKWrapper
                 {
                     _lastErrorString = DLL_Errors.GetStringFromLastError(DLL_Errors.LastError.Error_ExecutionTimeExceeded);
                     OnError(this, _lastErrorString, null);
+                }
 
-                    //now again start the asynchronous mode
-                    if (_connectThroughEthernet)
-                    {
-                        SartAsynchronousReceive();
-                    }
+                //now again start the asynchronous mode
+                if (_connectThroughEthernet)
+                {
+                    SartAsynchronousReceive();
                 }
                 return true;
             }
@@ -1767,6 +1770,8 @@ namespace AnvizT50SDKWrapper
                 {
                     //Sleep to provide stability when data is coming in parts
                     System.Threading.Thread.Sleep(100);
+                    //a running time-out timer counts again from the start for the follow-up request
+                    RedifineIntervalForTimer(_timeOutInterval);
                     SendCommands(_commandSent, false); 
                 }
             }
@@ -2106,6 +2111,8 @@ namespace AnvizT50SDKWrapper
                     if (_numberBytesReceived > 0)
                         Buffer.BlockCopy(message, _commandLength, this._templateFinger, 0, _numberBytesReceived);
                     this._templateFirstTime = false;
+                    if (_numberBytesReceived == this._templateFinger.Length)
+                        StopExecutionWithSuccess();
                 }
                 else
                 {
