@@ -267,9 +267,9 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution = "sysinfo";
+                _commandInExecution = CommandTypes.CMD_SysInfo;
                 _needSendMoreCommands = false;
-                SendCommands("(ID,sysinfo)".Replace("ID", _deviceID.ToString()), true);
+                SendCommands(Commands.CMD_STR_SysInfo.Replace("ID", _deviceID), true);
                 
                 //check for timeout
                 if (IsCommandTimeOut())
@@ -291,11 +291,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution = "ygdata";
-                _endCommand = "(cmd,ygdataend,ok)";
+                _commandInExecution = CommandTypes.CMD_RetriveStaffInfo;
+                _endCommand = Commands.CMD_STR_RetriveStaffInfoEnd;
                 _needSendMoreCommands = true;
                 _informationFromCommand = AccessUtils.AccessUtils.GenerateUserTable();
-                _commandSent = "(ID,ygdata)".Replace("ID", _deviceID.ToString());
+                _commandSent = Commands.CMD_STR_RetriveStaffInfo.Replace("ID", _deviceID);
 
                 SendCommands(_commandSent, true);
 
@@ -364,11 +364,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "ygadd";
+                _commandInExecution     = CommandTypes.CMD_AddUser;
                 _needSendMoreCommands   = false;
 
-                command = "(ID,ygadd,a,b,c,d,e)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("ygadd") + "ygadd".Length;
+                command = Commands.CMD_STR_AddUser.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_AddUser) + CommandTypes.CMD_AddUser.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //the name must not break the command frame
@@ -427,10 +427,10 @@ namespace AnvizT50SDKWrapper
                 }
 
                 _needSendMoreCommands   = false;
-                _commandInExecution     = "ygdel";
+                _commandInExecution     = CommandTypes.CMD_DelUser;
 
-                command = "(ID,ygdel,a)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("ygdel") + "ygdel".Length;
+                command = Commands.CMD_STR_DelUser.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_DelUser) + CommandTypes.CMD_DelUser.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -463,10 +463,10 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 _needSendMoreCommands   = false;
-                _commandInExecution     = "ygdelall";
+                _commandInExecution     = CommandTypes.CMD_DelAllUsers;
 
                 string command = string.Empty;
-                command = "(ID,ygdelall)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_DelAllUsers.Replace("ID", _deviceID);
 
                 SendCommands(command, true);
 
@@ -496,12 +496,12 @@ namespace AnvizT50SDKWrapper
                 string command = string.Empty;
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution   = "kqdata";
-                _endCommand           = "(cmd,kqdataend,ok)";
+                _commandInExecution   = CommandTypes.CMD_GetAllRecods;
+                _endCommand           = Commands.CMD_STR_GetAllRecodsEnd;
                 _needSendMoreCommands = true;
                 _informationFromCommand = AccessUtils.AccessUtils.GenerateGeneralLogTable();
                 _dtAllMovs = AccessUtils.AccessUtils.GenerateGeneralLogTable();
-                _commandSent = "(ID,kqdata)".Replace("ID", _deviceID.ToString());
+                _commandSent = Commands.CMD_STR_GetAllRecods.Replace("ID", _deviceID);
 
                 SendCommands(_commandSent, true);
 
@@ -532,13 +532,13 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "kqnewdata";
-                _endCommand = "(cmd,kqdataend,ok)";
+                _commandInExecution     = CommandTypes.CMD_GetNewRecods;
+                _endCommand = Commands.CMD_STR_GetNewRecodsEnd;
                 _needSendMoreCommands   = true;
                 
                 string command = string.Empty;
                _informationFromCommand = AccessUtils.AccessUtils.GenerateGeneralLogTable();
-               command = "(ID,kqnewdata)".Replace("ID", _deviceID.ToString());
+               command = Commands.CMD_STR_GetNewRecods.Replace("ID", _deviceID);
                _commandSent = command;
                 
                SendCommands(command, true);
@@ -565,14 +565,14 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution   = "kqnewdata";
-                _endCommand = "(cmd,kqdataend,ok)";
+                _commandInExecution   = CommandTypes.CMD_GetNewRecods;
+                _endCommand = Commands.CMD_STR_GetNewRecodsEnd;
                 _needSendMoreCommands = true;
 
                 string command = string.Empty;
                 _informationFromCommand = AccessUtils.AccessUtils.GenerateGeneralLogTable();
                 _dtAllMovs = AccessUtils.AccessUtils.GenerateGeneralLogTable();
-                command = "(ID,kqnewdata)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_GetNewRecods.Replace("ID", _deviceID);
                 _commandSent = command;
                 
                 SendCommands(command, true);
@@ -606,8 +606,8 @@ namespace AnvizT50SDKWrapper
                 ResetCommandOperations();
                 
                 string command = string.Empty;
-                command = "(ID,software)".Replace("ID", _deviceID.ToString());
-                _commandInExecution = "software";
+                command = Commands.CMD_STR_GetFirmware.Replace("ID", _deviceID);
+                _commandInExecution = CommandTypes.CMD_GetFirmware;
                 _needSendMoreCommands = false;
 
                 SendCommands(command, true);
@@ -635,8 +635,8 @@ namespace AnvizT50SDKWrapper
                 ResetCommandOperations();
                 
                 string command = string.Empty;
-                command = "(ID,systime)".Replace("ID", _deviceID.ToString());
-                _commandInExecution = "systime";
+                command = Commands.CMD_STR_GetSystemTime.Replace("ID", _deviceID);
+                _commandInExecution = CommandTypes.CMD_GetSystemTime;
                 _needSendMoreCommands = false;
 
                 SendCommands(command, true);
@@ -670,7 +670,7 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "anviz";
+                _commandInExecution     = CommandTypes.CMD_SetParameter;
 
                 //build string of parameter
                 string parameter = "0" 
@@ -680,8 +680,8 @@ namespace AnvizT50SDKWrapper
                                  + ((int)realTime).ToString()
                                  + langCode;
 
-                command = "(ID,anviz,n)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("anviz") + "anviz".Length;
+                command = Commands.CMD_STR_SetParameter.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetParameter) + CommandTypes.CMD_SetParameter.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -717,9 +717,9 @@ namespace AnvizT50SDKWrapper
 
                 string command = string.Empty;
                 _needSendMoreCommands = false;
-                _commandInExecution     = "syslan";
+                _commandInExecution     = CommandTypes.CMD_GetNetworkInfo;
 
-                command = "(ID,syslan)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_GetNetworkInfo.Replace("ID", _deviceID);
 
                 SendCommands(command, true);
                 
@@ -757,11 +757,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "setscope";
+                _commandInExecution     = CommandTypes.CMD_SetPeriodOfTime;
                 _needSendMoreCommands = false;
 
-                command = "(ID,setscope,a,b,c,d,e,f)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setscope") + "setscope".Length;
+                command = Commands.CMD_STR_SetPeriodOfTime.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetPeriodOfTime) + CommandTypes.CMD_SetPeriodOfTime.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -801,9 +801,9 @@ namespace AnvizT50SDKWrapper
 
                 string command = string.Empty;
                 _needSendMoreCommands = false;
-                _commandInExecution     = "sysinit";
+                _commandInExecution     = CommandTypes.CMD_IniDevice;
 
-                command = "(ID,sysinit)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_IniDevice.Replace("ID", _deviceID);
 
                 SendCommands(command, true);
 
@@ -835,11 +835,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "setdate";
+                _commandInExecution     = CommandTypes.CMD_SetDeviceDate;
                 _needSendMoreCommands     = false;
 
-                command = "(ID,setdate,a,b,c)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setdate") + "setdate".Length;
+                command = Commands.CMD_STR_SetDeviceDate.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetDeviceDate) + CommandTypes.CMD_SetDeviceDate.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -880,11 +880,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "settime";
+                _commandInExecution     = CommandTypes.CMD_SetDeviceTime;
                 _needSendMoreCommands = false;
 
-                command = "(ID,settime,a,b,c)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("settime") + "settime".Length;
+                command = Commands.CMD_STR_SetDeviceTime.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetDeviceTime) + CommandTypes.CMD_SetDeviceTime.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -918,11 +918,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "getscope";
+                _commandInExecution     = CommandTypes.CMD_GetPeriodOfTime;
                 _needSendMoreCommands = false;
                 string command = string.Empty;
 
-                command = "(ID,getscope)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_GetPeriodOfTime.Replace("ID", _deviceID);
 
                 SendCommands(command, true);
                 
@@ -956,11 +956,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
 
-                command = "(ID,setpassword,a)".Replace("ID", _deviceID.ToString());
-                 _commandInExecution     = "setpassword";
+                command = Commands.CMD_STR_SetAdminPassword.Replace("ID", _deviceID);
+                 _commandInExecution     = CommandTypes.CMD_SetAdminPassword;
                 _needSendMoreCommands = false;
 
-                position = command.IndexOf("setpassword") + "setpassword".Length;
+                position = command.IndexOf(CommandTypes.CMD_SetAdminPassword) + CommandTypes.CMD_SetAdminPassword.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -998,11 +998,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
 
-                command = "(ID,setsleepclock,a)".Replace("ID", _deviceID.ToString());
-                 _commandInExecution     = "setsleepclock";
+                command = Commands.CMD_STR_SetSleeepTime.Replace("ID", _deviceID);
+                 _commandInExecution     = CommandTypes.CMD_SetSleeepTime;
                 _needSendMoreCommands = false;
 
-                position = command.IndexOf("setsleepclock") + "setsleepclock".Length;
+                position = command.IndexOf(CommandTypes.CMD_SetSleeepTime) + CommandTypes.CMD_SetSleeepTime.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1034,11 +1034,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "dbdata";
+                _commandInExecution     = CommandTypes.CMD_GetTAData;
                 _needSendMoreCommands = false;
                 string command = string.Empty;
 
-                command = "(ID,dbdata)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_GetTAData.Replace("ID", _deviceID);
 
                 SendCommands(command, true);
                 
@@ -1072,11 +1072,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
 
-                command = "(ID,setwghead,a)".Replace("ID", _deviceID.ToString());
-                _commandInExecution     = "setwghead";
+                command = Commands.CMD_STR_SetFixWiegand.Replace("ID", _deviceID);
+                _commandInExecution     = CommandTypes.CMD_SetFixWiegand;
                 _needSendMoreCommands = false;
 
-                position = command.IndexOf("setwghead") + "setwghead".Length;
+                position = command.IndexOf(CommandTypes.CMD_SetFixWiegand) + CommandTypes.CMD_SetFixWiegand.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1108,9 +1108,9 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 string command = string.Empty;
-                _commandInExecution     = "getwghead";
+                _commandInExecution     = CommandTypes.CMD_GetFixWiegand;
                 _needSendMoreCommands = false;
-                command = "(ID,getwghead)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_GetFixWiegand.Replace("ID", _deviceID);
                 
                 SendCommands(command, true);
 
@@ -1143,11 +1143,11 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                _commandInExecution     = "setlockdelay";
+                _commandInExecution     = CommandTypes.CMD_SetLockDelay;
                 _needSendMoreCommands = false;
             
-                command = "(ID,setlockdelay,n)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setlockdelay") + "setlockdelay".Length;
+                command = Commands.CMD_STR_SetLockDelay.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetLockDelay) + CommandTypes.CMD_SetLockDelay.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1182,9 +1182,9 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command = string.Empty;
-                _commandInExecution     = "getlockdelay";
+                _commandInExecution     = CommandTypes.CMD_GetLockDelay;
                 _needSendMoreCommands = false;
-                command = "(ID,getlockdelay)".Replace("ID", _deviceID.ToString());
+                command = Commands.CMD_STR_GetLockDelay.Replace("ID", _deviceID);
                 
                 SendCommands(command, true);
 
@@ -1218,11 +1218,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command             = string.Empty;
-                _commandInExecution     = "setomjd";
+                _commandInExecution     = CommandTypes.CMD_SetFingerPrecision;
                 _needSendMoreCommands = false;
                 
-                command = "(ID,setomjd,a)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setomjd") + "setomjd".Length;
+                command = Commands.CMD_STR_SetFingerPrecision.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetFingerPrecision) + CommandTypes.CMD_SetFingerPrecision.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1263,11 +1263,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command                 = string.Empty;
-                _commandInExecution     = "setlanip";
+                _commandInExecution     = CommandTypes.CMD_SetIPAdress;
                 _needSendMoreCommands = false;
 
-                command = "(ID,setlanip,a,b,c,d)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setlanip") + "setlanip".Length;
+                command = Commands.CMD_STR_SetIPAdress.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetIPAdress) + CommandTypes.CMD_SetIPAdress.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1313,11 +1313,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command             = string.Empty;
-                _commandInExecution     = "setlanmac";
+                _commandInExecution     = CommandTypes.CMD_SetMACAdress;
                 _needSendMoreCommands = false;
 
-                command = "(ID,setlanmac,a,b,c,d,e,f)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setlanmac") + "setlanmac".Length;
+                command = Commands.CMD_STR_SetMACAdress.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetMACAdress) + CommandTypes.CMD_SetMACAdress.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1363,11 +1363,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command             = string.Empty;
-                _commandInExecution     = "setlangw";
+                _commandInExecution     = CommandTypes.CMD_SetGatewayAdress;
                 _needSendMoreCommands = false;
 
-                command = "(ID,setlangw,a,b,c,d)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setlangw") + "setlangw".Length;
+                command = Commands.CMD_STR_SetGatewayAdress.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetGatewayAdress) + CommandTypes.CMD_SetGatewayAdress.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1411,11 +1411,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command             = string.Empty;
-                _commandInExecution     = "setlanmask";
+                _commandInExecution     = CommandTypes.CMD_SetMaskAdress;
                 _needSendMoreCommands = false;
 
-                command = "(ID,setlanmask,a,b,c,d)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setlanmask") + "setlanmask".Length;
+                command = Commands.CMD_STR_SetMaskAdress.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetMaskAdress) + CommandTypes.CMD_SetMaskAdress.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1459,11 +1459,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command             = string.Empty;
-                _commandInExecution     = "setlansv";
+                _commandInExecution     = CommandTypes.CMD_SetIPServer;
                 _needSendMoreCommands = false;
 
-                command = "(ID,setlansv,a,b,c,d)".Replace("ID", _deviceID.ToString());
-                position = command.IndexOf("setlansv") + "setlansv".Length;
+                command = Commands.CMD_STR_SetIPServer.Replace("ID", _deviceID);
+                position = command.IndexOf(CommandTypes.CMD_SetIPServer) + CommandTypes.CMD_SetIPServer.Length;
                 parameters = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1505,11 +1505,11 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command                 = string.Empty;
-                _commandInExecution     = "gettemplet";
+                _commandInExecution     = CommandTypes.CMD_GetTemplate;
                 _needSendMoreCommands   = false;
 
-                command     = "(ID,gettemplet,a,b)".Replace("ID", _deviceID.ToString());
-                position    = command.IndexOf("setlansv") + "setlansv".Length;
+                command     = Commands.CMD_STR_GetTemlate.Replace("ID", _deviceID);
+                position    = command.IndexOf(CommandTypes.CMD_SetIPServer) + CommandTypes.CMD_SetIPServer.Length;
                 parameters  = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1549,12 +1549,12 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 command = string.Empty;
-                _commandInExecution     = "sendtemplet";
+                _commandInExecution     = CommandTypes.CMD_SetTemplate;
                 _templateFinger         = template;
                 _needSendMoreCommands   = false;
 
-                command     = "(ID,sendtemplet,a,b)".Replace("ID", _deviceID.ToString());
-                position    = command.IndexOf("setlansv") + "setlansv".Length;
+                command     = Commands.CMD_STR_SetTemplate.Replace("ID", _deviceID);
+                position    = command.IndexOf(CommandTypes.CMD_SetIPServer) + CommandTypes.CMD_SetIPServer.Length;
                 parameters  = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1600,7 +1600,7 @@ namespace AnvizT50SDKWrapper
 
             if (_connectThroughEthernet)
             {
-                if (_commandInExecution != "gettemplet" && _commandInExecution != "sendtemplet")
+                if (_commandInExecution != CommandTypes.CMD_GetTemplate && _commandInExecution != CommandTypes.CMD_SetTemplate)
                 {
                     // Added to provide stability when data is coming in parts
                     System.Threading.Thread.Sleep(100);
@@ -1784,7 +1784,7 @@ namespace AnvizT50SDKWrapper
                 //ask if what is comming is the real info
                 if (_messageBuffer.StartsWith("(") && _messageBuffer.EndsWith(")"))
                 {
-                    if (_commandInExecution != string.Empty || _messageBuffer.Contains("kqinfo"))
+                    if (_commandInExecution != string.Empty || _messageBuffer.Contains(CommandTypes.CMD_RealTimeMoviment))
                     {
                         ParseMessage(_messageBuffer);
                         _messageBuffer = string.Empty;
@@ -1852,41 +1852,41 @@ namespace AnvizT50SDKWrapper
             {
                 switch (commandList[0])
                 {
-                    case "cmd":
+                    case CommandTypes.CMD_ReturnCommand:
 
                         ParseReturnCommand(commandList);
                         break;
 
-                    case "sysinfo":
-                        if (IsTheRightCommand("sysinfo"))
+                    case CommandTypes.CMD_SysInfo:
+                        if (IsTheRightCommand(CommandTypes.CMD_SysInfo))
                         break;
                         _informationFromCommand_STR = commandList[1] + ";" + commandList[2] + ";" + commandList[3] + ";" + commandList[4];
                         StopExecutionWithSuccess();
                         break;
 
-                    case "software":
-                        if (IsTheRightCommand("software"))
+                    case CommandTypes.CMD_GetFirmware:
+                        if (IsTheRightCommand(CommandTypes.CMD_GetFirmware))
                         break;
                         _informationFromCommand_STR = commandList[1];
                         StopExecutionWithSuccess();
                         break;
-                    case "systime":
-                        if (IsTheRightCommand("systime"))
+                    case CommandTypes.CMD_GetSystemTime:
+                        if (IsTheRightCommand(CommandTypes.CMD_GetSystemTime))
                         break;
                         string date     = commandList[1] + commandList[2] + commandList[3];
                         string time     = commandList[4] + commandList[5] + commandList[6];
                         _informationFromCommand_STR = GetDateTimeFromCommand(date, time) + ";" + commandList[7];
                         StopExecutionWithSuccess();
                         break;
-                    case "dbdata":
-                        if (IsTheRightCommand("dbdata"))
+                    case CommandTypes.CMD_GetTAData:
+                        if (IsTheRightCommand(CommandTypes.CMD_GetTAData))
                         break;
                         _informationFromCommand_STR = commandList[1] + ";" + commandList[2] + ";" + commandList[3] + ";" + commandList[4];
                         StopExecutionWithSuccess();
                         break;
 
-                    case "ygdata":
-                        if (IsTheRightCommand("ygdata"))
+                    case CommandTypes.CMD_RetriveStaffInfo:
+                        if (IsTheRightCommand(CommandTypes.CMD_RetriveStaffInfo))
                         break;
 
                         row = _informationFromCommand.NewRow();
@@ -1899,13 +1899,13 @@ namespace AnvizT50SDKWrapper
                         _informationFromCommand.Rows.Add(row);
                         break;
 
-                    case "kqdata":
-                        if (IsTheRightCommand("kqdata", "kqnewdata"))
+                    case CommandTypes.CMD_GetAllRecods:
+                        if (IsTheRightCommand(CommandTypes.CMD_GetAllRecods, CommandTypes.CMD_GetNewRecods))
                         break;
                         _dtAllMovs.Rows.Add(commandList[1], 0, Convert.ToInt32(commandList[4]), 0, GetDateTimeFromCommand(commandList[2], commandList[3]));
                         break;
 
-                    case "kqinfo":
+                    case CommandTypes.CMD_RealTimeMoviment:
 
                         string date2 = commandList[4] + commandList[5] + commandList[6];
                         string time2 = commandList[7] + commandList[8] + commandList[9];
@@ -1933,16 +1933,16 @@ namespace AnvizT50SDKWrapper
         {
             switch (commandList[1])
             {
-                case "kqdata":
+                case CommandTypes.CMD_GetAllRecods:
                     break;
 
-                case "ygdata":
+                case CommandTypes.CMD_RetriveStaffInfo:
                     break;
 
-                case "kqnewdata":
+                case CommandTypes.CMD_GetNewRecods:
                     break;
 
-                case "syslan":
+                case CommandTypes.CMD_GetNetworkInfo:
                     _informationFromCommand_STR = commandList[3] + ";" +       // virtual ipl1;
                                                   commandList[4] + ";" +       // virtual ipl2;
                                                   commandList[5] + ";" +       // virtual ipl3;
@@ -1957,10 +1957,10 @@ namespace AnvizT50SDKWrapper
                     StopExecutionWithSuccess();
                     break;
 
-                case "anviz?":
+                case CommandTypes.CMD_GetParameter:
                     break;
 
-                case "getscope":
+                case CommandTypes.CMD_GetPeriodOfTime:
                     _informationFromCommand_STR = commandList[3] + ";" + //open time p1 start
                                                   commandList[4] + ";" + //open time p1 end
                                                   commandList[5] + ";" + //open time p2 start
@@ -1970,12 +1970,12 @@ namespace AnvizT50SDKWrapper
                     StopExecutionWithSuccess();
                     break;
 
-                case "getwghead":
+                case CommandTypes.CMD_GetFixWiegand:
                     _informationFromCommand_STR = commandList[3];        // anviz wiegand head
                     StopExecutionWithSuccess();
                     break;
 
-                case "getlockdelay":
+                case CommandTypes.CMD_GetLockDelay:
                     _informationFromCommand_STR = commandList[3];        // lock delay
                     StopExecutionWithSuccess();
                     break;
@@ -2086,7 +2086,7 @@ namespace AnvizT50SDKWrapper
 
         private void deviceServer_OnDataReceivedSTR(object Sender, string message, bool asynchonousMode)
         { 
-            if(_commandInExecution != "gettemplet" && _commandInExecution != "sendtemplet")
+            if(_commandInExecution != CommandTypes.CMD_GetTemplate && _commandInExecution != CommandTypes.CMD_SetTemplate)
             { 
                 if (asynchonousMode)
                 {
@@ -2099,12 +2099,12 @@ namespace AnvizT50SDKWrapper
 
         private void _deviceServer_OnDataReceivedByte(object Sender, byte[] message, int numberBytes, bool asynchonousMode)
         {
-            if (_commandInExecution == "gettemplet")
+            if (_commandInExecution == CommandTypes.CMD_GetTemplate)
             {
                 if (_templateFirstTime)
                 {
                     string temp = System.Text.Encoding.Default.GetString(message);
-                    if (temp.Contains("(cmd,gettemplet,err,notfound)"))
+                    if (temp.Contains(Commands.CMD_STR_GetTemplateError))
                         StopExecutionWithError();
                     int available = Math.Min(numberBytes, message.Length) - _commandLength;
                     _numberBytesReceived = Math.Max(0, Math.Min(available, this._templateFinger.Length));
@@ -2130,19 +2130,19 @@ namespace AnvizT50SDKWrapper
                     this._numberBytesReceived += numberBytes;
                 }
             }
-            else if (_commandInExecution == "sendtemplet")
+            else if (_commandInExecution == CommandTypes.CMD_SetTemplate)
             {
                 string temp = System.Text.Encoding.Default.GetString(message);
-                if (temp.Contains("(cmd,sendtemplet,err,notfound)"))
+                if (temp.Contains(Commands.CMD_STR_SetTemplateError))
                 {
                     StopExecutionWithError();
                 }
-                else if (temp.Contains("(cmd,sendtemplet,ready)"))
+                else if (temp.Contains(Commands.CMD_STR_SetTemplateReady))
                 {
                     _deviceServer.Send(_templateFinger);
 
                 }
-                else if (temp.Contains("(cmd,sendtemplet,ok)"))
+                else if (temp.Contains(Commands.CMD_STR_SetTemplateOk))
                 {
                     StopExecutionWithSuccess();
                 }
