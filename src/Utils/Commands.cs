@@ -66,7 +66,7 @@ namespace AnvizT50SDKWrapper
         public const string CMD_STR_SetDeviceTime = @"(ID,settime,a,b,c)";
         public const string CMD_STR_SetSleeepTime = @"(ID,setsleepclock,a)";
         public const string CMD_STR_SetFingerPrecision = @"(ID,setomjd,a)";
-        public const string CMD_STR_GetTemlate = @"(ID,gettemplet,a,b)";
+        public const string CMD_STR_GetTemplate = @"(ID,gettemplet,a,b)";
         public const string CMD_STR_SetTemplate = @"(ID,sendtemplet,a,b)";
         public const string CMD_STR_GetTAData = @"(ID,dbdata)";
         public const string CMD_STR_GetNetworkInfo = @"(ID,syslan)";

@@ -1508,8 +1508,8 @@ namespace AnvizT50SDKWrapper
                 _commandInExecution     = CommandTypes.CMD_GetTemplate;
                 _needSendMoreCommands   = false;
 
-                command     = Commands.CMD_STR_GetTemlate.Replace("ID", _deviceID);
-                position    = command.IndexOf(CommandTypes.CMD_SetIPServer) + CommandTypes.CMD_SetIPServer.Length;
+                command     = Commands.CMD_STR_GetTemplate.Replace("ID", _deviceID);
+                position    = command.IndexOf(CommandTypes.CMD_GetTemplate) + CommandTypes.CMD_GetTemplate.Length;
                 parameters  = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
@@ -1554,7 +1554,7 @@ namespace AnvizT50SDKWrapper
                 _needSendMoreCommands   = false;
 
                 command     = Commands.CMD_STR_SetTemplate.Replace("ID", _deviceID);
-                position    = command.IndexOf(CommandTypes.CMD_SetIPServer) + CommandTypes.CMD_SetIPServer.Length;
+                position    = command.IndexOf(CommandTypes.CMD_SetTemplate) + CommandTypes.CMD_SetTemplate.Length;
                 parameters  = command.Substring(position, command.Length - position);
 
                 //change the parameters with our information
