@@ -1657,7 +1657,7 @@ namespace AnvizT50SDKWrapper
             else
                 return false;
         }
-        private bool IsTheRightCommand(string command)
+        private bool IsTheWrongCommand(string command)
         {
             if (_commandInExecution != command)
             {
@@ -1669,7 +1669,7 @@ namespace AnvizT50SDKWrapper
             else
                 return false;
         }
-        private bool IsTheRightCommand(string command, string command2)
+        private bool IsTheWrongCommand(string command, string command2)
         {
             if (_commandInExecution != command && _commandInExecution != command2)
             {
@@ -1858,20 +1858,20 @@ namespace AnvizT50SDKWrapper
                         break;
 
                     case CommandTypes.CMD_SysInfo:
-                        if (IsTheRightCommand(CommandTypes.CMD_SysInfo))
+                        if (IsTheWrongCommand(CommandTypes.CMD_SysInfo))
                         break;
                         _informationFromCommand_STR = commandList[1] + ";" + commandList[2] + ";" + commandList[3] + ";" + commandList[4];
                         StopExecutionWithSuccess();
                         break;
 
                     case CommandTypes.CMD_GetFirmware:
-                        if (IsTheRightCommand(CommandTypes.CMD_GetFirmware))
+                        if (IsTheWrongCommand(CommandTypes.CMD_GetFirmware))
                         break;
                         _informationFromCommand_STR = commandList[1];
                         StopExecutionWithSuccess();
                         break;
                     case CommandTypes.CMD_GetSystemTime:
-                        if (IsTheRightCommand(CommandTypes.CMD_GetSystemTime))
+                        if (IsTheWrongCommand(CommandTypes.CMD_GetSystemTime))
                         break;
                         string date     = commandList[1] + commandList[2] + commandList[3];
                         string time     = commandList[4] + commandList[5] + commandList[6];
@@ -1879,14 +1879,14 @@ namespace AnvizT50SDKWrapper
                         StopExecutionWithSuccess();
                         break;
                     case CommandTypes.CMD_GetTAData:
-                        if (IsTheRightCommand(CommandTypes.CMD_GetTAData))
+                        if (IsTheWrongCommand(CommandTypes.CMD_GetTAData))
                         break;
                         _informationFromCommand_STR = commandList[1] + ";" + commandList[2] + ";" + commandList[3] + ";" + commandList[4];
                         StopExecutionWithSuccess();
                         break;
 
                     case CommandTypes.CMD_RetriveStaffInfo:
-                        if (IsTheRightCommand(CommandTypes.CMD_RetriveStaffInfo))
+                        if (IsTheWrongCommand(CommandTypes.CMD_RetriveStaffInfo))
                         break;
 
                         row = _informationFromCommand.NewRow();
@@ -1900,7 +1900,7 @@ namespace AnvizT50SDKWrapper
                         break;
 
                     case CommandTypes.CMD_GetAllRecods:
-                        if (IsTheRightCommand(CommandTypes.CMD_GetAllRecods, CommandTypes.CMD_GetNewRecods))
+                        if (IsTheWrongCommand(CommandTypes.CMD_GetAllRecods, CommandTypes.CMD_GetNewRecods))
                         break;
                         _dtAllMovs.Rows.Add(commandList[1], 0, Convert.ToInt32(commandList[4]), 0, GetDateTimeFromCommand(commandList[2], commandList[3]));
                         break;
