@@ -276,8 +276,7 @@ namespace AnvizT50SDKWrapper
                     return null;
                 else
                 {
-                    string[] info = _informationFromCommand_STR.Split(';');
-                    return info;
+                    return _informationFromCommand_STR.Split(';');
                 }
             }
         }
@@ -493,7 +492,6 @@ namespace AnvizT50SDKWrapper
                 //reset our flags to execute
                 ResetCommandOperations();
                 
-                string command = string.Empty;
                 //reset our flags to execute
                 ResetCommandOperations();
                 _commandInExecution   = CommandTypes.CMD_GetAllRecods;
@@ -508,13 +506,11 @@ namespace AnvizT50SDKWrapper
                 //check for timeout
                 if (IsCommandTimeOut())
                 {
-                    DataTable returnInfo = _dtAllMovs.Copy();
-                    return returnInfo;
+                    return _dtAllMovs.Copy();
                 }
                 else
                 {
-                    DataTable returnInfo = _dtAllMovs.Copy();
-                    return returnInfo;
+                    return _dtAllMovs.Copy();
                 }
             }
         }
@@ -580,13 +576,11 @@ namespace AnvizT50SDKWrapper
                //check for timeout
                 if (IsCommandTimeOut())
                 {
-                    DataTable returnINfo = _dtAllMovs.Copy();
-                    return returnINfo;
+                    return _dtAllMovs.Copy();
                 }
                 else
                 {
-                    DataTable returnINfo = _dtAllMovs.Copy();
-                    return returnINfo;
+                    return _dtAllMovs.Copy();
                 }
             }   
         }
@@ -728,8 +722,7 @@ namespace AnvizT50SDKWrapper
                     return null;
                 else
                 {
-                    string[] info = _informationFromCommand_STR.Split(';');
-                    return info;
+                    return _informationFromCommand_STR.Split(';');
                 }
             }
         }
@@ -931,8 +924,7 @@ namespace AnvizT50SDKWrapper
                     return null;
                 else
                 {
-                    string[] info = _informationFromCommand_STR.Split(';');
-                    return info;
+                    return _informationFromCommand_STR.Split(';');
                 }
             }
         }
@@ -1047,8 +1039,7 @@ namespace AnvizT50SDKWrapper
                     return null;
                 else
                 {
-                    string[] info = _informationFromCommand_STR.Split(';');
-                    return info;
+                    return _informationFromCommand_STR.Split(';');
                 }
             }
         }
@@ -1119,8 +1110,7 @@ namespace AnvizT50SDKWrapper
                     return null;
                 else
                 {
-                    string[] info = _informationFromCommand_STR.Split(';');
-                    return info;
+                    return _informationFromCommand_STR.Split(';');
                 }
             }
         }
@@ -1181,7 +1171,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_GetLockDelay;
                 _needSendMoreCommands = false;
                 command = Commands.CMD_STR_GetLockDelay.Replace("ID", _deviceID);
@@ -1193,8 +1182,7 @@ namespace AnvizT50SDKWrapper
                     return null;
                 else
                 {
-                    string[] info = _informationFromCommand_STR.Split(';');
-                    return info;
+                    return _informationFromCommand_STR.Split(';');
                 }
             }
         }
@@ -1217,7 +1205,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command             = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetFingerPrecision;
                 _needSendMoreCommands = false;
                 
@@ -1262,7 +1249,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command                 = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetIPAdress;
                 _needSendMoreCommands = false;
 
@@ -1312,7 +1298,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command             = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetMACAdress;
                 _needSendMoreCommands = false;
 
@@ -1362,7 +1347,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command             = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetGatewayAdress;
                 _needSendMoreCommands = false;
 
@@ -1410,7 +1394,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command             = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetMaskAdress;
                 _needSendMoreCommands = false;
 
@@ -1458,7 +1441,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command             = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetIPServer;
                 _needSendMoreCommands = false;
 
@@ -1504,7 +1486,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command                 = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_GetTemplate;
                 _needSendMoreCommands   = false;
 
@@ -1548,7 +1529,6 @@ namespace AnvizT50SDKWrapper
             {
                 //reset our flags to execute
                 ResetCommandOperations();
-                command = string.Empty;
                 _commandInExecution     = CommandTypes.CMD_SetTemplate;
                 _templateFinger         = template;
                 _needSendMoreCommands   = false;
@@ -2016,8 +1996,6 @@ namespace AnvizT50SDKWrapper
 
         private DateTime GetDateTimeFromCommand(string date, string time)
         {
-            DateTime returnDate;
-
             int year    = Convert.ToInt32(date.Substring(0, 2));
             year += 2000;
             int month   = Convert.ToInt32(date.Substring(2, 2));
@@ -2027,8 +2005,7 @@ namespace AnvizT50SDKWrapper
             int minute  = Convert.ToInt32(time.Substring(2, 2));
             int second  = Convert.ToInt32(time.Substring(4, 2));
 
-            returnDate = new DateTime(year, month, day, hour, minute, second);
-            return returnDate;
+            return new DateTime(year, month, day, hour, minute, second);
         }
 
         #endregion
