@@ -1557,10 +1557,10 @@ namespace AnvizT50SDKWrapper
 
         #region interactive events
 
-        public delegate void ErrorReceivedEventHandler(object sender, string errorMessage, Exception Extr);
+        public delegate void ErrorReceivedEventHandler(object sender, string errorMessage, Exception occurredException);
         public event ErrorReceivedEventHandler OnError;
 
-        public delegate void NewMovimentEventHandler(object sender, string anvizID, string number, string function, DateTime records);
+        public delegate void NewMovimentEventHandler(object sender, string anvizID, string number, string function, DateTime movementDate);
         public event NewMovimentEventHandler OnNewMoviment;
 
         #endregion
